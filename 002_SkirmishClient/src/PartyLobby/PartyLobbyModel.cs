@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+
+namespace Skirmish.Client.PartyLobby;
+
+public class PartyLobbyModel
+{
+    public string Code          { get; private set; } = string.Empty;
+    public string OwnPlayerId   { get; private set; } = string.Empty;
+    public string Status        { get; private set; } = string.Empty;
+    public bool   IsLeader      { get; private set; }
+    public bool   IsOpen        { get; private set; }
+    public List<LobbyMember> Members { get; private set; } = new List<LobbyMember>();
+    public string? SessionId    { get; private set; }
+    public Dictionary<string, string>? PlayerTokens { get; private set; }
+    public int ClassSelectionIndex { get; private set; } = 0;
+    public int JoinMethodIndex { get; private set; } = 0;
+
+    // Two-option menu: 0 = random lobby, 1 = join by code. Wraps.
+    public void MoveJoinMethodUp()
+    {
+        JoinMethodIndex = (JoinMethodIndex - 1 + 2) % 2;
+    }
+
+    public void MoveJoinMethodDown()
+    {
+        JoinMethodIndex = (JoinMethodIndex + 1) % 2;
+    }
+
+    /// <summary>
+    /// Wraps over three classes: moving up from 0 gives 2. The count is fixed here, apart from
+    /// ClassNames.All.
+    /// </summary>
+    public void MoveClassUp()
+    {
+        ClassSelectionIndex = (ClassSelectionIndex - 1 + 3) % 3;
+    }
+
+    public void MoveClassDown()
+    {
+        ClassSelectionIndex = (ClassSelectionIndex + 1) % 3;
+    }
+
+    public void SetOwnPlayerId(string playerId)
+    {
+        OwnPlayerId = playerId;
+    }
+
+    /// <summary>
+    /// Overwrites every field from the server, with Members and PlayerTokens taking the DTO's own
+    /// instances. IsLeader depends on OwnPlayerId being set first.
+    /// </summary>
+    public void Apply(LobbyDto dto)
+    {
+        Code          = dto.Code;
+        IsLeader      = dto.LeaderPlayerId == OwnPlayerId;
+        IsOpen        = dto.IsOpen;
+        Status        = dto.Status;
+        SessionId     = dto.SessionId;
+        Members       = dto.Members;
+        PlayerTokens  = dto.PlayerTokens;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Skirmish.Client.Session;
+
+public interface IEndScreenView
+{
+    /// <summary>
+    /// Draws the outcome screen from the model alone.
+    /// </summary>
+    void RenderEndScreen(EndScreenModel model);
+    void Clear();
+}
