@@ -28,7 +28,7 @@ public sealed class AsciiMessageView : IGameMessageView
             if (row < messages.Count)
             {
                 var msg = messages[row];
-                Console.ForegroundColor = CategoryColor((Network.Messages.MessageCategory)msg.Category);
+                Console.ForegroundColor = CategoryColor((Skirmish.Client.Network.Messages.MessageCategory)msg.Category);
                 var text = msg.Text;
                 // Text is kept at width - 1 so the last column stays empty and writing a full row
                 // does not wrap onto the next row.
@@ -45,14 +45,14 @@ public sealed class AsciiMessageView : IGameMessageView
         Console.ResetColor();
     }
 
-    private static ConsoleColor CategoryColor(Network.Messages.MessageCategory category) => category switch
+    private static ConsoleColor CategoryColor(Skirmish.Client.Network.Messages.MessageCategory category) => category switch
     {
-        Network.Messages.MessageCategory.System => ConsoleColor.White,
-        Network.Messages.MessageCategory.Combat => ConsoleColor.Red,
-        Network.Messages.MessageCategory.Pickup => ConsoleColor.Yellow,
-        Network.Messages.MessageCategory.Loot => ConsoleColor.Green,
-        Network.Messages.MessageCategory.Gold => ConsoleColor.Magenta,
-        Network.Messages.MessageCategory.Level => ConsoleColor.Cyan,
+        Skirmish.Client.Network.Messages.MessageCategory.System => ConsoleColor.White,
+        Skirmish.Client.Network.Messages.MessageCategory.Combat => ConsoleColor.Red,
+        Skirmish.Client.Network.Messages.MessageCategory.Pickup => ConsoleColor.Yellow,
+        Skirmish.Client.Network.Messages.MessageCategory.Loot => ConsoleColor.Green,
+        Skirmish.Client.Network.Messages.MessageCategory.Gold => ConsoleColor.Magenta,
+        Skirmish.Client.Network.Messages.MessageCategory.LevelUp => ConsoleColor.Cyan,
         _ => ConsoleColor.Gray,
     };
 }

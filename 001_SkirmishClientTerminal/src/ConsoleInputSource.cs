@@ -35,18 +35,20 @@ public sealed class ConsoleInputSource : Skirmish.Client.Input.IInputSource
         }
     }
 
-    private static InputEvent? MapKeyInfo(ConsoleKeyInfo info)
+    internal static InputEvent? MapKeyInfo(ConsoleKeyInfo info)
     {
         // Shift+Tab has to be checked before MapKey, which looks only at the key and would treat
         // it as plain Tab (next).
         if (info.Key == ConsoleKey.Tab && (info.Modifiers & ConsoleModifiers.Shift) != 0)
             return new InputEvent(InputEventType.SpectatePrev);
-        return MapKey(info.Key);
+        // On Linux '[' and ']' arrive as key 0 with only the character set, so they map like the
+        // Oem keys.
+        return MapKey(info.KeyChar switch { '[' => ConsoleKey.Oem4, ']' => ConsoleKey.Oem6, _ => info.Key });
     }
 
     /// <summary>
     /// Keys with no mapping give null and are dropped. Several keys have one meaning each, shared
-    /// by gameplay and menus, so Enter always maps to FinishLobbyConfirm.
+    /// by gameplay and menus, so Enter always maps to Confirm.
     /// </summary>
     private static InputEvent? MapKey(ConsoleKey key) => key switch
     {
@@ -67,24 +69,24 @@ public sealed class ConsoleInputSource : Skirmish.Client.Input.IInputSource
         ConsoleKey.LeftArrow  or ConsoleKey.A => new(InputEventType.Move, Direction.West),
         ConsoleKey.Spacebar  => new(InputEventType.Rest),
         ConsoleKey.E         => new(InputEventType.Interact),
-        ConsoleKey.Z         => new(InputEventType.UseHealthPotion),
-        ConsoleKey.X         => new(InputEventType.UseEnergyPotion),
-        ConsoleKey.Enter     => new(InputEventType.FinishLobbyConfirm),
-        ConsoleKey.R         => new(InputEventType.FinishLobbyRetry),
-        ConsoleKey.O         => new(InputEventType.FinishLobbyToggleOpen),
-        ConsoleKey.Escape    => new(InputEventType.Cancel),
-        ConsoleKey.Tab          => new(InputEventType.SpectateNext),
-        ConsoleKey.D1           => new(InputEventType.MenuSelect1),
-        ConsoleKey.D2           => new(InputEventType.MenuSelect2),
-        ConsoleKey.D3           => new(InputEventType.MenuSelect3),
-        ConsoleKey.D4           => new(InputEventType.MenuSelect4),
-        ConsoleKey.D5           => new(InputEventType.MenuSelect5),
-        ConsoleKey.D6           => new(InputEventType.MenuSelect6),
-        ConsoleKey.D7           => new(InputEventType.MenuSelect7),
-        ConsoleKey.D8           => new(InputEventType.MenuSelect8),
-        ConsoleKey.D9           => new(InputEventType.MenuSelect9),
-        ConsoleKey.Oem4         => new(InputEventType.HandleItem), // [ key — Hand 1 / primary (left hand)
-        ConsoleKey.Oem6         => new(InputEventType.HandleOff),  // ] key — Hand 2 / secondary (right hand)
+        ConsoleKey.Z         => new(InputEventType.UseHotSlot1),
+        ConsoleKey.X         => new(InputEventType.UseHotSlot2),
+        ConsoleKey.Enter     => new(InputEventType.Confirm),
+        ConsoleKey.R         => new(InputEventType.Refresh),
+        ConsoleKey.O         => new(InputEventType.ToggleOpen),
+        ConsoleKey.Escape    => new(InputEventType.Quit),
+        ConsoleKey.Tab          => new(InputEventType.ToggleCheatPanel),
+        ConsoleKey.D1           => new(InputEventType.CheatSelect1),
+        ConsoleKey.D2           => new(InputEventType.CheatSelect2),
+        ConsoleKey.D3           => new(InputEventType.CheatSelect3),
+        ConsoleKey.D4           => new(InputEventType.CheatSelect4),
+        ConsoleKey.D5           => new(InputEventType.CheatSelect5),
+        ConsoleKey.D6           => new(InputEventType.CheatSelect6),
+        ConsoleKey.D7           => new(InputEventType.CheatSelect7),
+        ConsoleKey.D8           => new(InputEventType.CheatSelect8),
+        ConsoleKey.D9           => new(InputEventType.CheatSelect9),
+        ConsoleKey.Oem4         => new(InputEventType.Attack), // [ key — Hand 1 / primary (left hand)
+        ConsoleKey.Oem6         => new(InputEventType.SecondaryAttack),  // ] key — Hand 2 / secondary (right hand)
         _                   => null,
     };
 }

@@ -460,7 +460,7 @@ public static class GameBootstrapper
             // Tiles are applied before entities and effects, so those are drawn over the updated
             // map.
             dungeonCtrl.ApplyTileDeltas(delta.TileDeltas);
-            playerCtrl.ApplyOwnPlayerDelta(delta.OwnPlayerDelta);
+            playerCtrl.ApplyOwnPlayerDelta(delta.OwnPlayerDelta, delta.TickNumber);
             entityCtrl.ApplyEntityDeltas(delta.EntityDeltas);
             combatCtrl.ApplyCombatEvents(delta.CombatEvents);
             combatCtrl.Render();

@@ -237,6 +237,10 @@ public class InputDispatcher
             case InputEventType.Confirm:
                 _classSelectionController.Confirm();
                 break;
+
+            case >= InputEventType.CheatSelect1 and <= InputEventType.CheatSelect9:
+                _classSelectionController.SelectByIndex(e.Type - InputEventType.CheatSelect1 + 1);
+                break;
         }
     }
 

@@ -32,5 +32,6 @@ public enum InputEventType
     CheatPageNext,
     CheatPagePrev,
     SpectateNext,
-    SpectatePrev
+    SpectatePrev,
+    Rest
 }

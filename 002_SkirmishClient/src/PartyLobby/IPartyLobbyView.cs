@@ -3,7 +3,7 @@ namespace Skirmish.Client.PartyLobby;
 /// <summary>
 /// Order matches the selection index shown by the view.
 /// </summary>
-public enum JoinMethod { ByCode, RandomParty }
+public enum JoinMethod { JoinByCode, RandomParty }
 
 public interface IPartyLobbyView
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Skirmish.Client.Shared.Constants;
+using static Skirmish.Client.Shared.Constants;
 
 namespace Skirmish.Client.PartyLobby;
 
@@ -131,8 +131,8 @@ public class PartyLobbyController
             return;
         }
 
-        // Index 0 is the random lobby; every other index means join by code.
-        var method = _model.JoinMethodIndex == 0 ? JoinMethod.RandomLobby : JoinMethod.ByCode;
+        // Index 0 is join by code, as the view lists it; every other index means the random party.
+        var method = _model.JoinMethodIndex == 0 ? JoinMethod.JoinByCode : JoinMethod.RandomParty;
         _joinMethodTcs.TrySetResult(method);
     }
 

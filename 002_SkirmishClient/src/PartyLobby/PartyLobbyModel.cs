@@ -15,7 +15,7 @@ public class PartyLobbyModel
     public int ClassSelectionIndex { get; private set; } = 0;
     public int JoinMethodIndex { get; private set; } = 0;
 
-    // Two-option menu: 0 = random lobby, 1 = join by code. Wraps.
+    // Two-option menu: 0 = join by code, 1 = random lobby. Wraps.
     public void MoveJoinMethodUp()
     {
         JoinMethodIndex = (JoinMethodIndex - 1 + 2) % 2;

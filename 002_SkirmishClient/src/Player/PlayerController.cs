@@ -26,13 +26,12 @@ public class PlayerController
 
     public event Action<int>? OnTickUpdated;
 
-    public void ApplyOwnPlayerDelta(Network.Messages.OwnPlayerDelta delta)
+    public void ApplyOwnPlayerDelta(Network.Messages.OwnPlayerDelta delta, int tickNumber)
     {
         _model.Apply(delta);
         _dungeonController.UpdatePlayerPosition(new Position(delta.Position.X, delta.Position.Y));
-        // The tick number is always reset to 0 here, so subscribers never receive the delta's
-        // tick.
-        LastTickNumber = 0;
+        // Subscribers receive the tick of the delta just applied.
+        LastTickNumber = tickNumber;
         OnTickUpdated?.Invoke(LastTickNumber);
         _view.RenderHUD(_model);
     }

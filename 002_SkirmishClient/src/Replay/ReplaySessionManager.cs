@@ -53,9 +53,10 @@ public sealed class ReplaySessionManager
 
         var currentIndex = _currentPlayerId is not null
             ? _perspectives.FindIndex(p => p.PlayerId == _currentPlayerId)
-            : -1;
+            : 0;
 
-        // With no current player the index is -1, so the first Tab selects perspective 0.
+        // With no current player, playback is still on perspective 0, so the first Tab selects
+        // perspective 1.
         var nextIndex = (currentIndex + 1) % _perspectives.Count;
         SwitchPerspective(_perspectives[nextIndex].PlayerId);
     }

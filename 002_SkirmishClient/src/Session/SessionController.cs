@@ -106,9 +106,9 @@ namespace Skirmish.Client.Session
         /// <summary>Infers class from the bar type returned in the full snapshot.</summary>
         private static string? ClassFromBarType(string barType) => barType switch
         {
-            "Stamina" => "warrior",
-            "Energy" => "rogue",
-            "Mana" => "wizard",
+            Constants.ClassBarTypes.Stamina => "warrior",
+            Constants.ClassBarTypes.Energy => "rogue",
+            Constants.ClassBarTypes.Mana => "wizard",
             _ => null,
         };
 
@@ -231,6 +231,8 @@ namespace Skirmish.Client.Session
             _dungeonController.ClearExploredCache();
             _endScreenView.Clear();
             _spectateController?.ClearView();
+            // A panel left open by the last game would keep the next game's map from drawing.
+            if (_cheatController.IsPanelOpen) _cheatController.TogglePanel();
             _playerController.SetPartyCode(null);
             // Ends in MainMenu so RunSessionAsync can be called again for the next game.
             _stateMachine.TransitionTo(GameState.MainMenu);
@@ -430,13 +432,21 @@ namespace Skirmish.Client.Session
             }
 
             _logger.Basic($"Joined party lobby {joinedCode} as {playerId}.", nameof(RunJoinPartyByCodeFlowAsync));
-            // This path sets no telemetry session context and sends no lobby-joined or
-            // session-joined event.
+            _telemetry.Track("client_lobby_joined", new Dictionary<string, object> { ["party_code"] = joinedCode });
             var fallbackResult = await _partyLobbyController.PromptAsync(_playerProfile.DisplayName);
 
             _playerController.SetPartyCode(joinedCode);
             _ownPartyId = null;
             _entityController.SetOwnPartyId(string.Empty);
+
+            _telemetry.SetSessionContext(fallbackResult.SessionId);
+            _telemetry.Track("client_session_joined", new Dictionary<string, object>
+            {
+                ["mode"] = "party_member",
+                ["class"] = _selectedClass ?? "",
+            });
+            _sessionJoinedAt = DateTime.UtcNow;
+            _dungeonSessionsPlayed++;
 
             await ConnectAndPlayAsync(serverBaseUrl, fallbackResult.Token);
         }
@@ -513,7 +523,7 @@ namespace Skirmish.Client.Session
                 return;
 
             _dungeonController.ApplyTileDeltas(delta.TileDeltas);
-            _playerController.ApplyOwnPlayerDelta(delta.OwnPlayerDelta);
+            _playerController.ApplyOwnPlayerDelta(delta.OwnPlayerDelta, delta.TickNumber);
             _entityController.ApplyEntityDeltas(delta.EntityDeltas);
             _combatEffectController?.ApplyCombatEvents(delta.CombatEvents);
             _combatEffectController?.Render();
@@ -661,6 +671,8 @@ namespace Skirmish.Client.Session
                 // The explored-tile cache is cleared because the view switches to a teammate's map
                 // knowledge.
                 _dungeonController.ClearExploredCache();
+                // An open cheat panel would keep the teammate's map from drawing.
+                if (_cheatController.IsPanelOpen) _cheatController.TogglePanel();
                 _stateMachine.TransitionTo(GameState.Spectating);
                 _spectateController.BeginSpectate(deathModel, alivePartyMembers);
                 _spectateStartedAt = DateTime.UtcNow;

@@ -6,4 +6,4 @@ namespace Skirmish.Client.Network.Messages;
 /// Keys are the property names as strings, so renaming a property changes the wire format.
 /// </summary>
 [MessagePackObject(true)]
-public record InputMessage(string InputType, string Direction, string TargetEntityId, int TickNumber);
+public record InputMessage(string InputType, string? Direction = null, string? TargetEntityId = null, int TickNumber = 0);

@@ -10,5 +10,8 @@ public enum MessageCategory
     Xp,
     LevelUp,
     Loot,
-    Party
+    Party,
+    System,
+    Pickup,
+    Gold
 }
