@@ -14,15 +14,18 @@ public sealed class AsciiLogView
 
     private static void Render(LogEntry entry)
     {
-        try
+        lock (AsciiScreenLayout.DrawLock)
         {
-            int width = Console.WindowWidth;
-            Console.SetCursorPosition(0, Console.WindowHeight - 1);
-            Console.ForegroundColor = ConsoleColor.DarkGray;
-            var text = entry.Message.Length < width ? entry.Message.PadRight(width - 1) : entry.Message[..(width - 1)];
-            Console.Write(text);
-            Console.ResetColor();
+            try
+            {
+                int width = Console.WindowWidth;
+                Console.SetCursorPosition(0, Console.WindowHeight - 1);
+                Console.ForegroundColor = ConsoleColor.DarkGray;
+                var text = entry.Message.Length < width ? entry.Message.PadRight(width - 1) : entry.Message[..(width - 1)];
+                Console.Write(text);
+                Console.ResetColor();
+            }
+            catch { }
         }
-        catch { }
     }
 }

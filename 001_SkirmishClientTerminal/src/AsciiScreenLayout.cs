@@ -7,6 +7,12 @@ namespace Skirmish.Client.Terminal;
 public static class AsciiScreenLayout
 {
     /// <summary>
+    /// Held while a thread draws: the input, network and session threads all move the one console
+    /// cursor, so a draw from one must not land in the middle of another's.
+    /// </summary>
+    public static readonly object DrawLock = new();
+
+    /// <summary>
     /// Clears the screen, ensures the output buffer is tall enough for the ASCII banner
     /// + identity line + content rows, then draws the fixed screen header
     /// (banner + playing-as line).

@@ -31,7 +31,8 @@ public sealed class ConsoleInputSource : Skirmish.Client.Input.IInputSource
             var ki = Console.ReadKey(intercept: true);
             var mapped = MapKeyInfo(ki);
             // OnInput is raised on the background read thread, not the caller's thread.
-            if (mapped is not null) OnInput?.Invoke(mapped);
+            if (mapped is not null)
+                lock (AsciiScreenLayout.DrawLock) OnInput?.Invoke(mapped);
         }
     }
 

@@ -48,6 +48,7 @@ public sealed class GameSession
     /// <summary>Events of the current tick, sent after its deltas and messages.</summary>
     private readonly List<Outgoing> _events = new();
     private int _nextEntity;
+    private int _nextSpawn;
     private int _tick;
 
     public GameSession(string status, string replayRoot)
@@ -85,7 +86,7 @@ public sealed class GameSession
                 // A player who joins again starts a new character.
                 _players.RemoveAll(p => p.Id == member.PlayerId && !p.Connected);
                 var player = new PlayerState(member.PlayerId, member.DisplayName ?? member.PlayerId, member.Class, partyId, _tick);
-                (player.X, player.Y) = DungeonMap.Spawns[_players.Count % DungeonMap.Spawns.Length];
+                (player.X, player.Y) = DungeonMap.Spawns[_nextSpawn++ % DungeonMap.Spawns.Length];
                 _players.Add(player);
                 players.Add(player);
             }
@@ -138,6 +139,13 @@ public sealed class GameSession
         _connections.Remove(connection);
         connection.Recorder.Dispose();
         connection.Player.Connected = _connections.Exists(c => c.Player == connection.Player);
+        // A party whose players have all left frees its place in the session.
+        var partyId = connection.Player.PartyId;
+        if (!_players.Exists(p => p.PartyId == partyId && p.Connected))
+        {
+            _parties.Remove(partyId);
+            _players.RemoveAll(p => p.PartyId == partyId);
+        }
         foreach (var c in _connections) AddView(outgoing, c);
     });
 
@@ -319,7 +327,7 @@ public sealed class GameSession
 
         var back = Offsets.First(o => o.Value == (-d.X, -d.Y)).Key;
         AddCombat(monster.Id, p.Depth, CombatEventTypes.MeleeHit, monster.X, monster.Y, back, [p.X], [p.Y], false);
-        TakeDamage(p, 2, $"The {monster.EnemyConfigId}");
+        TakeDamage(p, monster, 2);
     }
 
     /// <summary>Returns true when the blow kills the monster.</summary>
@@ -342,8 +350,9 @@ public sealed class GameSession
         return true;
     }
 
-    private void TakeDamage(PlayerState p, int damage, string attacker)
+    private void TakeDamage(PlayerState p, WorldEntity monster, int damage)
     {
+        var attacker = $"The {monster.EnemyConfigId}";
         if (p.GodMode)
         {
             p.Say($"{attacker}'s blow glances off you.", MessageCategory.Combat);
@@ -352,7 +361,7 @@ public sealed class GameSession
         p.Hp = Math.Max(0, p.Hp - damage);
         p.DamageTaken += damage;
         p.Say($"{attacker} hits you for {damage}.", MessageCategory.Combat);
-        if (p.Hp == 0) Kill(p, "slain");
+        if (p.Hp == 0) Kill(p, "slain", monster.Id);
     }
 
     private void LevelUp(PlayerState p)
@@ -471,7 +480,7 @@ public sealed class GameSession
                 return new(cheatId, true, null, "The session is closing.");
             case "die":
                 p.DamageTaken += p.Hp;
-                Kill(p, "slain");
+                Kill(p, "slain", p.Id);
                 return new(cheatId, true, null, "You died.");
             case "win":
                 End(p.PartyId, SessionEndReasons.ArtifactEscaped);
@@ -488,10 +497,11 @@ public sealed class GameSession
     /// Tells the dying player who of the party still lives and, when nobody does, the whole party's
     /// stats; whoever watched the dying player is moved on to the next living member.
     /// </summary>
-    private void Kill(PlayerState p, string reason)
+    private void Kill(PlayerState p, string reason, string killedBy)
     {
         p.Hp = 0;
         p.DeathTick = _tick;
+        Broadcast("ReceiveDeathEvent", new DeathEventPayload(p.Id, killedBy), ReplayFrameType.DeathEvent);
         var party = _players.Where(m => m.PartyId == p.PartyId).ToList();
         var alive = party.Where(m => m.IsAlive && m.Connected).ToList();
         var partyStats = alive.Count == 0 ? party : party.Where(m => !m.IsAlive && m != p).ToList();

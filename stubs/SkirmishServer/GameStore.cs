@@ -40,10 +40,12 @@ public sealed class GameStore
 
     // ─── Sessions ───────────────────────────────────────────────────────────
 
+    /// <summary>Every session but those that ended and have been left by everyone.</summary>
     public List<SessionListItem> ListSessions()
     {
         lock (_lock)
-            return _sessions.Select(s => new SessionListItem(s.Id, s.PartyCount, GameSession.MaxParties, s.Status)).ToList();
+            return _sessions.Where(s => s.Status != Constants.SessionStatuses.Ended || s.PartyCount > 0)
+                .Select(s => new SessionListItem(s.Id, s.PartyCount, GameSession.MaxParties, s.Status)).ToList();
     }
 
     public IResult JoinSession(string sessionId, JoinSessionRequest request)

@@ -54,19 +54,19 @@ public class SignalRNetworkClient : INetworkClient
 
         // Handler names must match the method names the server invokes; a mismatch is not an
         // error, the message is just never delivered to any subscriber.
-        _connection.On<TickDelta>("ReceiveTickDelta", delta => OnTickDelta?.Invoke(delta));
-        _connection.On<FullSnapshot>("ReceiveFullSnapshot", snapshot => OnFullSnapshot?.Invoke(snapshot));
-        _connection.On<DeathEventPayload>("ReceiveDeathEvent", p => OnDeathEvent?.Invoke(p));
-        _connection.On<PermadeathEventPayload>("ReceivePermadeathEvent", p => OnPermadeathEvent?.Invoke(p));
-        _connection.On<LevelUpEventPayload>("ReceiveLevelUpEvent", p => OnLevelUpEvent?.Invoke(p));
-        _connection.On<SessionEndedEventPayload>("ReceiveSessionEndedEvent", p => OnSessionEndedEvent?.Invoke(p));
-        _connection.On<SessionClosingEventPayload>("ReceiveSessionClosingEvent", p => OnSessionClosingEvent?.Invoke(p));
-        _connection.On<ArtifactDroppedEventPayload>("ReceiveArtifactDroppedEvent", p => OnArtifactDroppedEvent?.Invoke(p));
-        _connection.On<SpectateTargetDiedEventPayload>("ReceiveSpectateTargetDiedEvent", p => OnSpectateTargetDiedEvent?.Invoke(p));
-        _connection.On<DisconnectGraceEventPayload>("ReceiveDisconnectGraceEvent", p => OnDisconnectGraceEvent?.Invoke(p));
-        _connection.On<List<CheatDefinition>>("ReceiveCheatList", list => OnCheatList?.Invoke(list));
-        _connection.On<CheatResult>("ReceiveCheatResult", result => OnCheatResult?.Invoke(result));
-        _connection.On<List<GameMessage>>("ReceiveGameMessages", msgs => OnGameMessages?.Invoke(msgs));
+        On<TickDelta>("ReceiveTickDelta", delta => OnTickDelta?.Invoke(delta));
+        On<FullSnapshot>("ReceiveFullSnapshot", snapshot => OnFullSnapshot?.Invoke(snapshot));
+        On<DeathEventPayload>("ReceiveDeathEvent", p => OnDeathEvent?.Invoke(p));
+        On<PermadeathEventPayload>("ReceivePermadeathEvent", p => OnPermadeathEvent?.Invoke(p));
+        On<LevelUpEventPayload>("ReceiveLevelUpEvent", p => OnLevelUpEvent?.Invoke(p));
+        On<SessionEndedEventPayload>("ReceiveSessionEndedEvent", p => OnSessionEndedEvent?.Invoke(p));
+        On<SessionClosingEventPayload>("ReceiveSessionClosingEvent", p => OnSessionClosingEvent?.Invoke(p));
+        On<ArtifactDroppedEventPayload>("ReceiveArtifactDroppedEvent", p => OnArtifactDroppedEvent?.Invoke(p));
+        On<SpectateTargetDiedEventPayload>("ReceiveSpectateTargetDiedEvent", p => OnSpectateTargetDiedEvent?.Invoke(p));
+        On<DisconnectGraceEventPayload>("ReceiveDisconnectGraceEvent", p => OnDisconnectGraceEvent?.Invoke(p));
+        On<List<CheatDefinition>>("ReceiveCheatList", list => OnCheatList?.Invoke(list));
+        On<CheatResult>("ReceiveCheatResult", result => OnCheatResult?.Invoke(result));
+        On<List<GameMessage>>("ReceiveGameMessages", msgs => OnGameMessages?.Invoke(msgs));
 
         // These handlers run on SignalR's threads, not the caller's, so subscribers must marshal
         // to their own thread if needed.
@@ -80,6 +80,16 @@ public class SignalRNetworkClient : INetworkClient
         // is missed.
         await _connection.StartAsync();
     }
+
+    /// <summary>
+    /// Hub messages are handled with the console's draw lock held, so their drawing does not
+    /// interleave with the input thread's or the session flow's.
+    /// </summary>
+    private void On<T>(string methodName, Action<T> handler) =>
+        _connection!.On<T>(methodName, value =>
+        {
+            lock (AsciiScreenLayout.DrawLock) handler(value);
+        });
 
     public async Task SendInputAsync(InputMessage input)
     {
