@@ -210,7 +210,7 @@ public sealed class GameSession
 
     /// <summary>
     /// Adds the tick delta of one connection: the tiles that came into or left sight, the entities
-    /// that changed or went, the combat on its depth and its subject's own state. A new depth is
+    /// that changed or went, the combat in sight and its subject's own state. A new depth is
     /// preceded by its full snapshot.
     /// </summary>
     private void AddView(List<Outgoing> outgoing, PlayerConnection c)
@@ -241,7 +241,8 @@ public sealed class GameSession
         }
         foreach (var e in current.Values) c.Known[e.EntityId] = e;
 
-        var combat = _combat.Where(x => x.Depth == subject.Depth).Select(x => x.Event).ToList();
+        var combat = _combat.Where(x => x.Depth == subject.Depth && visible.Contains((x.Event.OriginX, x.Event.OriginY)))
+            .Select(x => x.Event).ToList();
         outgoing.Add(new(c, "ReceiveTickDelta", new TickDelta(_tick, changed, tiles, subject.ToDelta(), combat), ReplayFrameType.TickDelta));
     }
 

@@ -238,6 +238,7 @@ public class InputDispatcher
                 _classSelectionController.Confirm();
                 break;
 
+            // Number keys pick a class at once; keys past the last class are ignored.
             case >= InputEventType.CheatSelect1 and <= InputEventType.CheatSelect9:
                 _classSelectionController.SelectByIndex(e.Type - InputEventType.CheatSelect1 + 1);
                 break;
