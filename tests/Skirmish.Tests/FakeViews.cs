@@ -50,7 +50,6 @@ internal sealed class FakeViews : IMainMenuView, IClassSelectionView, ISessionBr
     public int SpectateTotal;
     public DeathModel? SpectateStats;
     public EndScreenModel? EndScreen;
-    public ReplayControlModel? Replay;
 
     public Queue<string?> NameAnswers { get; } = new();
     public Channel<string?> CodeAnswers { get; } = Channel.CreateUnbounded<string?>();
@@ -133,7 +132,7 @@ internal sealed class FakeViews : IMainMenuView, IClassSelectionView, ISessionBr
 
     public void RenderEndScreen(EndScreenModel model) => EndScreen = model;
 
-    public void Render(ReplayControlModel model) => Replay = model;
+    public void Render(ReplayControlModel model) { }
 
     public void Clear() { }
 }

@@ -20,8 +20,6 @@ internal sealed class RecordingTelemetry : ITelemetryService
         lock (Events) Events.Add((eventName, _sessionId, properties ?? new()));
     }
 
-    public bool Has(string name) { lock (Events) return Events.Exists(e => e.Name == name); }
-
     public (string Name, string? SessionId, Dictionary<string, object?> Properties) Last(string name)
     {
         lock (Events) return Events.FindLast(e => e.Name == name);
