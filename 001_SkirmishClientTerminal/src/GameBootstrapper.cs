@@ -446,27 +446,33 @@ public static class GameBootstrapper
         // ── Wire network events to models ────────────────────────────────────
         networkClient.OnFullSnapshot += snapshot =>
         {
-            // Entities and effects are cleared before the snapshot is applied, so nothing from an
-            // earlier state stays drawn over the new map.
-            entityCtrl.ClearAll();
-            combatCtrl.Clear();
-            dungeonCtrl.ApplyFullSnapshot(snapshot.Width, snapshot.Height, snapshot.Tiles, snapshot.Depth);
-            playerCtrl.ApplyFullSnapshot(snapshot.PlayerState);
-            entityCtrl.SetOwnPlayerId(snapshot.PlayerState.EntityId);
+            lock (AsciiScreenLayout.DrawLock)
+            {
+                // Entities and effects are cleared before the snapshot is applied, so nothing from an
+                // earlier state stays drawn over the new map.
+                entityCtrl.ClearAll();
+                combatCtrl.Clear();
+                dungeonCtrl.ApplyFullSnapshot(snapshot.Width, snapshot.Height, snapshot.Tiles, snapshot.Depth);
+                playerCtrl.ApplyFullSnapshot(snapshot.PlayerState);
+                entityCtrl.SetOwnPlayerId(snapshot.PlayerState.EntityId);
+            }
         };
 
         networkClient.OnTickDelta += delta =>
         {
-            // Tiles are applied before entities and effects, so those are drawn over the updated
-            // map.
-            dungeonCtrl.ApplyTileDeltas(delta.TileDeltas);
-            playerCtrl.ApplyOwnPlayerDelta(delta.OwnPlayerDelta, delta.TickNumber);
-            entityCtrl.ApplyEntityDeltas(delta.EntityDeltas);
-            combatCtrl.ApplyCombatEvents(delta.CombatEvents);
-            combatCtrl.Render();
+            lock (AsciiScreenLayout.DrawLock)
+            {
+                // Tiles are applied before entities and effects, so those are drawn over the updated
+                // map.
+                dungeonCtrl.ApplyTileDeltas(delta.TileDeltas);
+                playerCtrl.ApplyOwnPlayerDelta(delta.OwnPlayerDelta, delta.TickNumber);
+                entityCtrl.ApplyEntityDeltas(delta.EntityDeltas);
+                combatCtrl.ApplyCombatEvents(delta.CombatEvents);
+                combatCtrl.Render();
+            }
         };
 
-        networkClient.OnGameMessages += messages => messageCtrl.HandleMessages(messages);
+        networkClient.OnGameMessages += messages => { lock (AsciiScreenLayout.DrawLock) messageCtrl.HandleMessages(messages); };
 
         // ── Connect (loads replay + fires first tick) ─────────────────────────
         await networkClient.ConnectAsync(actualPath, "replay");
@@ -477,11 +483,14 @@ public static class GameBootstrapper
         // not by reaching the end of playback.
         networkClient.OnPlaybackComplete += () =>
         {
-            // The notice is written on the second-to-last row of the console window.
-            Console.SetCursorPosition(0, Console.WindowHeight - 2);
-            Console.ForegroundColor = ConsoleColor.Yellow;
-            Console.Write("Replay complete. Press Q to exit.");
-            Console.ResetColor();
+            lock (AsciiScreenLayout.DrawLock)
+            {
+                // The notice is written on the second-to-last row of the console window.
+                Console.SetCursorPosition(0, Console.WindowHeight - 2);
+                Console.ForegroundColor = ConsoleColor.Yellow;
+                Console.Write("Replay complete. Press Q to exit.");
+                Console.ResetColor();
+            }
         };
 
         // ── Input loop ────────────────────────────────────────────────────────

@@ -126,25 +126,33 @@ public class PlayJobTests
     public async Task VictoryDefeatAndAllEliminatedEndScreensReturnToTheMenu()
     {
         var url = await StandInServer.StartAsync();
-        await using var winner = new ClientHarness(url, "Ada");
-        await using var loser = new ClientHarness(url, "Cid");
-        await winner.PlaySoloAsync();
-        await loser.PlaySoloAsync();
+        var (winner, member) = await PartyJobTests.LaunchPartyAsync(url);
+        await using (winner)
+        await using (member)
+        {
+            await using var loser = new ClientHarness(url, "Cid");
+            await loser.PlaySoloAsync();
 
-        await winner.CheatAsync(Win, () => winner.Views.EndScreen is not null && loser.Views.EndScreen is not null, "both end screens");
-        Assert.Equal(EndScreenScenario.Victory, winner.Views.EndScreen!.Scenario);
-        Assert.Equal("Ada", Assert.Single(winner.Views.EndScreen.PartyStats).DisplayName);
-        Assert.Equal(EndScreenScenario.Defeat, loser.Views.EndScreen!.Scenario);
+            // The winning party sees its own rows; the other party sees only Cid's.
+            await winner.CheatAsync(Win, () => winner.Views.EndScreen is not null && member.Views.EndScreen is not null && loser.Views.EndScreen is not null, "the end screens");
+            foreach (var screen in new[] { winner.Views.EndScreen!, member.Views.EndScreen! })
+            {
+                Assert.Equal(EndScreenScenario.Victory, screen.Scenario);
+                Assert.Equal(["Ada", "Bob"], screen.PartyStats.Select(s => s.DisplayName).Order());
+            }
+            Assert.Equal(EndScreenScenario.Defeat, loser.Views.EndScreen!.Scenario);
+            Assert.Equal("Cid", Assert.Single(loser.Views.EndScreen.PartyStats).DisplayName);
 
-        // Enter goes back to the menu, and a second game runs in the same run.
-        winner.Press(InputEventType.Confirm);
-        await ClientHarness.Until(() => winner.State.CurrentState == GameState.MainMenu, "the main menu");
-        winner.Views.Hud = null;
-        winner.Views.EndScreen = null;
-        await winner.PlaySoloAsync(sessionIndex: 1);
-        await winner.CheatAsync(EliminateAll, () => winner.Views.EndScreen is not null, "the end screen");
-        Assert.Equal(EndScreenScenario.AllEliminated, winner.Views.EndScreen!.Scenario);
-        Assert.Equal(2, winner.Session.DungeonSessionsPlayed);
+            // Enter goes back to the menu, and a second game runs in the same run.
+            winner.Press(InputEventType.Confirm);
+            await ClientHarness.Until(() => winner.State.CurrentState == GameState.MainMenu, "the main menu");
+            winner.Views.Hud = null;
+            winner.Views.EndScreen = null;
+            await winner.PlaySoloAsync(sessionIndex: 1);
+            await winner.CheatAsync(EliminateAll, () => winner.Views.EndScreen is not null, "the end screen");
+            Assert.Equal(EndScreenScenario.AllEliminated, winner.Views.EndScreen!.Scenario);
+            Assert.Equal(2, winner.Session.DungeonSessionsPlayed);
+        }
     }
 
     [Fact]

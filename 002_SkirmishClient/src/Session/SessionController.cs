@@ -292,7 +292,7 @@ namespace Skirmish.Client.Session
 
             _playerController.SetPartyCode(partyCode);
             // Party flows leave _ownPartyId null and pass an empty party id to the entity
-            // controller.
+            // controller; the end screen reads the own party id from the session's stats.
             _ownPartyId = null; // leader's own party ID is not stored by the lobby controller
             _entityController.SetOwnPartyId(string.Empty);
 
@@ -565,14 +565,15 @@ namespace Skirmish.Client.Session
 
         internal void HandleSessionEndedEvent(SessionEndedEventPayload p)
         {
-            // Victory needs a non-null winner id equal to the stored party id. A null _ownPartyId
-            // never matches.
-            var isVictory = p.WinnerPartyId != null && p.WinnerPartyId == _ownPartyId;
             var partyStats = ConvertStats(p.PlayerStats);
+            // Party flows leave _ownPartyId null, so the own party id is read from the own player's
+            // stats. Victory needs a non-null winner id equal to it.
+            var ownPartyId = _ownPartyId ?? partyStats.Find(s => s.PlayerId == _playerProfile.PlayerId)?.PartyId;
+            var isVictory = p.WinnerPartyId != null && p.WinnerPartyId == ownPartyId;
             // When the own party id is unknown, the stats of every party are shown instead of a
             // filtered subset.
-            var ownPartyStats = _ownPartyId != null
-                ? partyStats.FindAll(s => s.PartyId == _ownPartyId)
+            var ownPartyStats = ownPartyId != null
+                ? partyStats.FindAll(s => s.PartyId == ownPartyId)
                 : partyStats;
 
             EndScreenScenario scenario;
