@@ -70,6 +70,24 @@ public class ReplayTests
         await network.DisconnectAsync();
     }
 
+    [Fact]
+    public async Task APlaybackCancelledWhileAFrameIsDispatchedIsNotReportedComplete()
+    {
+        // A seek (Tab) or a disconnect that lands during a frame's dispatch.
+        var network = new ReplayNetworkClient();
+        var frame = new ReplayFrame(ReplayFrameType.GameMessages, 1, 0,
+            MessagePack.MessagePackSerializer.Serialize(new List<GameMessage> { new("first", 6) }));
+        var dispatched = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var completed = false;
+        network.OnGameMessages += messages => { _ = network.DisconnectAsync(); dispatched.SetResult(); };
+        network.OnPlaybackComplete += () => completed = true;
+
+        network.LoadFramesAndSeek([frame, frame], targetTick: 0);
+        await dispatched.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await network.DisconnectAsync();
+        Assert.False(completed);
+    }
+
     /// <summary>A recording is closed once it ends in "END!"; until then it is open for writing.</summary>
     private static bool Closed(string path)
     {

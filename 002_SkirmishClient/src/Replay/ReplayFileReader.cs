@@ -27,20 +27,29 @@ public sealed class ReplayFileReader : IDisposable
         _stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         _reader = new BinaryReader(_stream);
 
-        var magic = _reader.ReadBytes(4);
-        // ReadBytes returns fewer bytes on a short file, so the length is checked before indexing.
-        if (magic.Length < 4 || magic[0] != MagicBytes[0] || magic[1] != MagicBytes[1] || magic[2] != MagicBytes[2] || magic[3] != MagicBytes[3])
-            throw new InvalidDataException("Not a valid .skrm replay file (bad magic number).");
+        try
+        {
+            var magic = _reader.ReadBytes(4);
+            // ReadBytes returns fewer bytes on a short file, so the length is checked before indexing.
+            if (magic.Length < 4 || magic[0] != MagicBytes[0] || magic[1] != MagicBytes[1] || magic[2] != MagicBytes[2] || magic[3] != MagicBytes[3])
+                throw new InvalidDataException("Not a valid .skrm replay file (bad magic number).");
 
-        var version = _reader.ReadUInt16();
-        if (version != 1)
-            throw new InvalidDataException($"Unsupported replay format version: {version}");
+            var version = _reader.ReadUInt16();
+            if (version != 1)
+                throw new InvalidDataException($"Unsupported replay format version: {version}");
 
-        var headerLen = _reader.ReadInt32();
-        // If the file is shorter than headerLen, fewer bytes come back and MessagePack fails on
-        // the truncated header.
-        var headerBytes = _reader.ReadBytes(headerLen);
-        Header = MessagePackSerializer.Deserialize<ReplayHeader>(headerBytes);
+            var headerLen = _reader.ReadInt32();
+            // If the file is shorter than headerLen, fewer bytes come back and MessagePack fails on
+            // the truncated header.
+            var headerBytes = _reader.ReadBytes(headerLen);
+            Header = MessagePackSerializer.Deserialize<ReplayHeader>(headerBytes);
+        }
+        catch
+        {
+            // A bad file throws before the caller holds a reader to dispose, so it is closed here.
+            Dispose();
+            throw;
+        }
     }
 
     /// <summary>

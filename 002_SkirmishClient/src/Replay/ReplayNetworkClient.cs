@@ -164,7 +164,8 @@ public sealed class ReplayNetworkClient : INetworkClient
             }
 
             // Raised only when the frames run out; a cancelled loop ends in the catch and never
-            // raises it.
+            // raises it, also when the cancel came while a frame was dispatched.
+            ct.ThrowIfCancellationRequested();
             OnPlaybackComplete?.Invoke();
         }
         catch (OperationCanceledException)
