@@ -9,14 +9,3 @@ public static class SessionEndReasons
     public const string ArtifactEscaped = "artifact_escaped";
     public const string AllEliminated = "all_eliminated";
 }
-
-public enum EndScreenScenario
-{
-    /// <summary>
-    /// Scenarios are decided on the client from the reason and party state.
-    /// </summary>
-    PartyWiped,
-    Victory,
-    Defeat,
-    AllEliminated
-}
