@@ -3,12 +3,12 @@ using MessagePack;
 namespace Skirmish.Shared.Events;
 
 // ---------------------------------------------------
-// EVENT PAYLOAD DTOs (IA-4.x, IA-8.3, IA-16.4, IA-27.2, IA-11.1, IA-7.5)
+// EVENT PAYLOAD DTOs
 // ---------------------------------------------------
 
 /// <summary>
-/// Payload published by GameWorldService when a player disconnects (IA-4.5).
-/// GroupSessionService uses this to start the grace period timer (EX-4.5a).
+/// Payload published by GameWorldService when a player disconnects.
+/// GroupSessionService uses this to start the grace period timer.
 /// </summary>
 [MessagePackObject]
 public record DisconnectGraceEventPayload(
@@ -17,7 +17,7 @@ public record DisconnectGraceEventPayload(
 );
 
 /// <summary>
-/// Alive party member info for PartyDefeated narrative context (IA-7.5).
+/// Alive party member info for PartyDefeated narrative context.
 /// </summary>
 [MessagePackObject]
 public record AlivePartyMemberDto(
@@ -26,8 +26,8 @@ public record AlivePartyMemberDto(
 );
 
 /// <summary>
-/// Payload published on the Redis death event channel by GameWorldService (IA-27.2).
-/// GroupSessionService subscribes to detect permadeath and apply traveler transport (IA-16.4, IA-8.3).
+/// Payload published on the Redis death event channel by GameWorldService.
+/// GroupSessionService subscribes to detect permadeath and apply traveler transport.
 /// </summary>
 [MessagePackObject]
 public record PermadeathEventPayload(
@@ -39,7 +39,7 @@ public record PermadeathEventPayload(
 );
 
 /// <summary>
-/// Published on Redis PlayerLeveledUpChannel when a character gains a level (EX-6.1).
+/// Published on Redis PlayerLeveledUpChannel when a character gains a level.
 /// </summary>
 [MessagePackObject]
 public record LevelUpEventPayload(
@@ -69,7 +69,7 @@ public record CombatEventDto(
 );
 
 /// <summary>
-/// Published on Redis DeathChannel when an entity dies (computed NPC loot, IA-11.1).
+/// Published on Redis DeathChannel when an entity dies (computed NPC loot).
 /// </summary>
 [MessagePackObject]
 public record DeathEventPayload(
@@ -78,7 +78,7 @@ public record DeathEventPayload(
 );
 
 /// <summary>
-/// Published on Redis ArtifactDroppedChannel when NPC loot generation selects an artifact (IA-11.1).
+/// Published on Redis ArtifactDroppedChannel when NPC loot generation selects an artifact.
 /// </summary>
 [MessagePackObject]
 public record ArtifactDroppedEventPayload(
