@@ -8,8 +8,8 @@ using Skirmish.Client.Terminal.Network;
 
 namespace Skirmish.Tests;
 
-/// <summary>The rules that the name mends and slip mends of the first commit rest on.</summary>
-public class MendTests
+/// <summary>How key presses and menu choices become input events, inputs and join methods.</summary>
+public class InputTests
 {
     [Fact]
     public async Task JoinMethodFollowsTheOrderTheViewShows()

@@ -5,7 +5,7 @@ using Skirmish.Client.Shared;
 
 namespace Skirmish.Tests;
 
-/// <summary>J1, J2, J3 and J16: the main menu, the name, solo play and quitting.</summary>
+/// <summary>The main menu, the name, solo play and quitting.</summary>
 public class MenuJobTests
 {
     private const string NoServer = "http://127.0.0.1:9";

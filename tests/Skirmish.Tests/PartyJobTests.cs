@@ -5,7 +5,7 @@ using Skirmish.Client.Terminal.Network;
 
 namespace Skirmish.Tests;
 
-/// <summary>J5, J6 and J7: creating a party and joining one by code or at random.</summary>
+/// <summary>Creating a party and joining one by code or at random.</summary>
 public class PartyJobTests
 {
     /// <summary>

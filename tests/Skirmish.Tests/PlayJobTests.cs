@@ -5,7 +5,7 @@ using Skirmish.Client.Shared;
 
 namespace Skirmish.Tests;
 
-/// <summary>J4 and J8 to J12: playing, cheats, events, spectating, end screens and errors.</summary>
+/// <summary>Playing, cheats, events, spectating, end screens and errors.</summary>
 public class PlayJobTests
 {
     private const int GodMode = 1, LevelUp = 2, AoeBlast = 3, SpawnMonster = 4, DropArtifact = 5, CloseSession = 6, Die = 7, Win = 8, EliminateAll = 9;

@@ -8,7 +8,7 @@ using SkirmishServer;
 
 namespace Skirmish.Tests;
 
-/// <summary>J13: replays recorded by the stand-in, and the reader's refusals.</summary>
+/// <summary>Replays recorded by the stand-in, and the reader's refusals.</summary>
 public class ReplayTests
 {
     [Fact]

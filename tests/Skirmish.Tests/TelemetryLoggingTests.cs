@@ -5,7 +5,7 @@ using Skirmish.Client.Terminal.Telemetry;
 
 namespace Skirmish.Tests;
 
-/// <summary>J14 and J15: telemetry as logs/client_config.json sets it, and the log file.</summary>
+/// <summary>Telemetry as logs/client_config.json sets it, and the log file.</summary>
 public class TelemetryLoggingTests
 {
     [Fact]
