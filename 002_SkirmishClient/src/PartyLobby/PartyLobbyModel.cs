@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using static Skirmish.Client.Shared.Constants;
 
 namespace Skirmish.Client.PartyLobby;
 
@@ -27,17 +28,16 @@ public class PartyLobbyModel
     }
 
     /// <summary>
-    /// Wraps over three classes: moving up from 0 gives 2. The count is fixed here, apart from
-    /// ClassNames.All.
+    /// Wraps over the classes in ClassNames.All: with three, moving up from 0 gives 2.
     /// </summary>
     public void MoveClassUp()
     {
-        ClassSelectionIndex = (ClassSelectionIndex - 1 + 3) % 3;
+        ClassSelectionIndex = (ClassSelectionIndex - 1 + ClassNames.All.Length) % ClassNames.All.Length;
     }
 
     public void MoveClassDown()
     {
-        ClassSelectionIndex = (ClassSelectionIndex + 1) % 3;
+        ClassSelectionIndex = (ClassSelectionIndex + 1) % ClassNames.All.Length;
     }
 
     public void SetOwnPlayerId(string playerId)

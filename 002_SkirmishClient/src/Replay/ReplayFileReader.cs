@@ -29,9 +29,9 @@ public sealed class ReplayFileReader : IDisposable
 
         try
         {
-            var magic = _reader.ReadBytes(4);
+            var magic = _reader.ReadBytes(MagicBytes.Length);
             // ReadBytes returns fewer bytes on a short file, so the length is checked before indexing.
-            if (magic.Length < 4 || magic[0] != MagicBytes[0] || magic[1] != MagicBytes[1] || magic[2] != MagicBytes[2] || magic[3] != MagicBytes[3])
+            if (magic.Length < MagicBytes.Length || magic[0] != MagicBytes[0] || magic[1] != MagicBytes[1] || magic[2] != MagicBytes[2] || magic[3] != MagicBytes[3])
                 throw new InvalidDataException("Not a valid .skrm replay file (bad magic number).");
 
             var version = _reader.ReadUInt16();
